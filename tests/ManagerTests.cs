@@ -54,6 +54,7 @@ namespace WlcClient.Tests
                 Assert.False(manager.AmILoggedIn);
                 Assert.True(manager.isConnected);
                 Assert.Equal("ERROR: Invalid profile ID or key.", manager.errorMessage);
+                Assert.Equal(manager.errorMessage, Xml(File.ReadAllText(ServiceDataFile)).SelectSingleNode("/data/information").InnerText);
             }
         }
 

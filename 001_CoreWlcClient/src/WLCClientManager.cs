@@ -366,9 +366,9 @@ namespace CoreWlcClient {
                     else {
                         this.AmILoggedIn = Boolean.Parse("false");
                         this.isConnected = Boolean.Parse("true");
-                        this.saveServiceData();
                         if (doc.SelectSingleNode("//Data/Header/Response/Message") != null)
                             this.errorMessage = "ERROR: " + doc.SelectSingleNode("//Data/Header/Response/Message").InnerText.ToString();
+                        this.saveServiceData();
                         return "";
                     }
                     this.saveServiceData();

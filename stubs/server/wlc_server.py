@@ -23,10 +23,9 @@ def answer(request_xml):
     header = ET.fromstring(request_xml).find("Header")
     if header is None:
         header = ET.Element("Header")
-    action = header.find("Action")
-    if action is not None:
-        header.remove(action)
-    action = action.text if action is not None else ""
+    action = header.findtext("Action", "")
+    for old in header.findall("Action") + header.findall("Response"):
+        header.remove(old)
     response = ET.SubElement(header, "Response")
     data = ET.Element("Data")
     data.append(header)
