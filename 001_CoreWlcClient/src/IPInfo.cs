@@ -13,13 +13,9 @@ namespace CoreWlcClient {
             return NetworkInterface.GetAllNetworkInterfaces().Where(n => n.OperationalStatus == OperationalStatus.Up && n.NetworkInterfaceType != NetworkInterfaceType.Loopback).ToArray();
         }
 
-        private static IPAddress firstIPv4(NetworkInterface adapter) {
-            return adapter.GetIPProperties().UnicastAddresses.Select(u => u.Address).FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork);
-        }
-
         public static String getHostLocalIP() {
             foreach (NetworkInterface adapter in upInterfaces()) {
-                IPAddress ip = firstIPv4(adapter);
+                IPAddress ip = adapter.GetIPProperties().UnicastAddresses.Select(u => u.Address).FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork);
                 if (ip != null)
                     return ip.ToString();
             }

@@ -35,7 +35,7 @@ namespace VirtualRouterHost {
         /// 8 to 63 characters long.
         /// </summary>
         public bool Start(NetworkInterface connection) {
-            if (connection == null || String.IsNullOrEmpty(ssid) || password == null || password.Length < 8 || password.Length > 63)
+            if (connection == null || String.IsNullOrEmpty(ssid) || password.Length < 8 || password.Length > 63)
                 return false;
             started = true;
             return true;
