@@ -40,7 +40,7 @@ namespace CoreWlcClient {
         /// Interface and header lines are skipped.
         /// </summary>
         private static IEnumerable<String[]> arpEntries(String arpOutput) {
-            foreach (String line in (arpOutput ?? "").Split('\n')) {
+            foreach (String line in arpOutput.Split('\n')) {
                 String[] fields = line.Split(new char[] { ' ', '\t', '\r' }, StringSplitOptions.RemoveEmptyEntries);
                 IPAddress ip;
                 if (fields.Length == 3 && IPAddress.TryParse(fields[0], out ip) && Regex.IsMatch(fields[1], "^([0-9A-Fa-f]{2}[-:]){5}[0-9A-Fa-f]{2}$"))
