@@ -9,6 +9,7 @@ using System.Xml;
 using CoreWlcClient;
 using VirtualRouterHost;
 using System.Reflection;
+using System.Security;
 
 namespace CoreWlcClient {
     /// <summary>
@@ -122,6 +123,7 @@ namespace CoreWlcClient {
           set { this.sERVER_PORT = value; }
         }
         System.Timers.Timer serverCaller = new System.Timers.Timer();
+        private bool isShutDown = false;
         /// <summary>
         /// Keys are upper-case, dash-separated MACs. Values are the first time each MAC was seen as
         /// a peer, in the current culture's DateTime format. Being static, it is shared by every
@@ -189,35 +191,39 @@ namespace CoreWlcClient {
         /// Posts data, then posts whatever processReceivedData returns, and repeats until an empty
         /// string comes back. Any non-empty text is posted as is, including the error strings from
         /// generateDataToPost and processReceivedData. The timer is stopped while this runs, so the
-        /// 20 s interval counts from the end of an exchange.
+        /// 20 s interval counts from the end of an exchange. shutDown takes the same lock, so it
+        /// waits for an exchange in progress, and a tick that comes after it does nothing.
         /// </summary>
         public void invokePostSubmitter(Object sender, System.EventArgs e) {
-            serverCaller.Stop();
-            string data_received = "";
-            string data = this.generateDataToPost();
-            while (true) {
-                if (!String.IsNullOrEmpty(data)) {
-                    try {
-                        // serverPort is 0 when the config file has no port line, and is then sent
-                        // as "0".
-                        data_received = PostSubmitter.sendHttpSPostRequest(this.serverHost, this.serverPort+"", data);
-                        data = this.processReceivedData(data_received);
+            lock (serverCaller) {
+                if (this.isShutDown) return;
+                serverCaller.Stop();
+                string data_received = "";
+                string data = this.generateDataToPost();
+                while (true) {
+                    if (!String.IsNullOrEmpty(data)) {
+                        try {
+                            // serverPort is 0 when the config file has no port line, and is then sent
+                            // as "0".
+                            data_received = PostSubmitter.sendHttpSPostRequest(this.serverHost, this.serverPort+"", data);
+                            data = this.processReceivedData(data_received);
+                        }
+                        catch (Exception ex) {
+                            // Only a failed send ends the loop with an error. Login state is cleared,
+                            // so the next tick re-reads the config file.
+                            this.errorMessage = "ERROR: Unable to connect to server. Reason: " + ex.Message;
+                            this.isConnected = Boolean.Parse("false");// server cannot be reached!;
+                            this.AmILoggedIn = Boolean.Parse("false");
+                            saveServiceData();
+                            break;
+                        }
                     }
-                    catch (Exception ex) {
-                        // Only a failed send ends the loop with an error. Login state is cleared,
-                        // so the next tick re-reads the config file.
-                        this.errorMessage = "ERROR: Unable to connect to server. Reason: " + ex.Message;
-                        this.isConnected = Boolean.Parse("false");// server cannot be reached!;
-                        this.AmILoggedIn = Boolean.Parse("false");
-                        saveServiceData();
+                    else {
                         break;
                     }
                 }
-                else {
-                    break;
-                }
+                serverCaller.Start();
             }
-            serverCaller.Start();
         }
 
 
@@ -532,7 +538,7 @@ namespace CoreWlcClient {
                                 return "";
                             }
                             buffer.AppendLine("<Status>" + thestatus + "</Status>");
-                            buffer.AppendLine("<Details>" + thedetails + "</Details>");
+                            buffer.AppendLine("<Details>" + SecurityElement.Escape(thedetails) + "</Details>");
                             output.InnerXml = buffer.ToString();
                             commnd.AppendChild(output);
                         }
@@ -540,7 +546,7 @@ namespace CoreWlcClient {
                             // Anything already in buffer before the exception stays ahead of the
                             // failed status.
                             buffer.AppendLine("<Status>failed</Status>");
-                            buffer.AppendLine("<Details>" + ex2.Message + "\n" + ex2.StackTrace + "</Details>");
+                            buffer.AppendLine("<Details>" + SecurityElement.Escape(ex2.Message + "\n" + ex2.StackTrace) + "</Details>");
                             output.InnerXml = buffer.ToString();
                             commnd.AppendChild(output);
                         }
@@ -674,7 +680,7 @@ namespace CoreWlcClient {
             buff.Append("<localIP>" + this.localip + "</localIP>");
             buff.Append("<publicIP>" + this.publicip + "</publicIP>");
             buff.Append("<version>" + this.version + "</version>");
-            buff.Append("<information>" + this.errorMessage + "</information>");
+            buff.Append("<information>" + SecurityElement.Escape(this.errorMessage) + "</information>");
             buff.Append("</data>");
             try {
                 if (!Directory.Exists(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + "/Pelderix/Cvap Client"))
@@ -693,12 +699,15 @@ namespace CoreWlcClient {
         /// here. The snapshot saved afterwards therefore reports zero clients.
         /// </summary>
         public void shutDown() {
-            if (this.serverCaller != null)
-                this.serverCaller.Stop();
-            this.virtualRouterHost = null;
-            this.AmILoggedIn = Boolean.Parse("false");
-            this.isConnected = Boolean.Parse("false");
-            this.saveServiceData();
+            lock (serverCaller) {
+                this.isShutDown = true;
+                if (this.serverCaller != null)
+                    this.serverCaller.Stop();
+                this.virtualRouterHost = null;
+                this.AmILoggedIn = Boolean.Parse("false");
+                this.isConnected = Boolean.Parse("false");
+                this.saveServiceData();
+            }
         }
     }
 }

@@ -195,7 +195,7 @@ namespace wlcClientGUI
             LogintablePanel.Controls.Add(profileKeyLabel, 0, 1);
             LogintablePanel.Controls.Add(profileIDBox, 1, 0);
             LogintablePanel.Controls.Add(profileKeyBox, 1, 1);
-            LogintablePanel.Controls.Add(saveServerInfoButton, 1, 2);
+            LogintablePanel.Controls.Add(saveServerInfoButton, 0, 3);
             LogintablePanel.Controls.Add(serverURLTextBox, 1, 2);
             LogintablePanel.Location = new Point(31, 2);
             LogintablePanel.Name = "LogintablePanel";

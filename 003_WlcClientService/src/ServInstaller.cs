@@ -14,8 +14,10 @@ namespace WlcClientService
         {
             // The name must equal the ServiceName set in ProjectInstaller, or Start fails with an
             // exception.
-            ServiceController sc = new ServiceController("WlcClient");
-            sc.Start();
+            using (ServiceController sc = new ServiceController("WlcClient"))
+            {
+                sc.Start();
+            }
         }
     }
 }

@@ -88,11 +88,11 @@ namespace WlcClientService
             // starting.
             timer.Enabled = true;
 
-            eventLog1.WriteEntry("[" + DateTime.Today.ToString() + "] In OnStart:Starting WLAN Controller Client Service..");
+            eventLog1.WriteEntry("[" + DateTime.Now.ToString() + "] In OnStart:Starting WLAN Controller Client Service..");
 
             this.timer.Start();
 
-            eventLog1.WriteEntry("[" + DateTime.Today.ToString() + "] In OnStart:Started WLAN Controller Client Service..");
+            eventLog1.WriteEntry("[" + DateTime.Now.ToString() + "] In OnStart:Started WLAN Controller Client Service..");
 
         }
 
@@ -100,14 +100,17 @@ namespace WlcClientService
         {
             this.timer.Stop();
             timer.Enabled = false;
-            eventLog1.WriteEntry("[" + DateTime.Today.ToString() + "] In OnStop:Stopping WLAN Controller Client Service..");
+            eventLog1.WriteEntry("[" + DateTime.Now.ToString() + "] In OnStop:Stopping WLAN Controller Client Service..");
             // Shutdown is only requested when the manager reports a connection; an unconnected
             // manager is simply dropped.
-            if (clManager != null && clManager.isConnected == true)
-                clManager.shutDown();
-            isClientInitalized = false;
-            clManager = null;
-            eventLog1.WriteEntry("[" + DateTime.Today.ToString() + "] In OnStop: WLcClientService Stopped..");
+            lock (timer)
+            {
+                if (clManager != null && clManager.isConnected == true)
+                    clManager.shutDown();
+                isClientInitalized = false;
+                clManager = null;
+            }
+            eventLog1.WriteEntry("[" + DateTime.Now.ToString() + "] In OnStop: WLcClientService Stopped..");
         }
 
         /// <summary>
@@ -118,41 +121,46 @@ namespace WlcClientService
         {
             try
             {
-                if (isClientInitalized == false)
+                // OnStop takes the same lock, so it waits for a manager being created here, and a
+                // second tick waits instead of creating another.
+                lock (timer)
                 {
-                    eventLog1.WriteEntry("[" + DateTime.Today.ToString() + "] In OnTimedEvent: Initalizing WLAN Controller Client manager...");
-                    // Raised before construction so retries after a failure are spaced 30 seconds
-                    // apart.
-                    timer.Interval = 30000;
-                    clManager = new CoreWlcClient.WLCClientManager();
-
-                    if (clManager.isConnected == true)
+                    if (isClientInitalized == false)
                     {
-                        if (clManager.AmILoggedIn == true)
+                        eventLog1.WriteEntry("[" + DateTime.Now.ToString() + "] In OnTimedEvent: Initalizing WLAN Controller Client manager...");
+                        // Raised before construction so retries after a failure are spaced 30 seconds
+                        // apart.
+                        timer.Interval = 30000;
+                        clManager = new CoreWlcClient.WLCClientManager();
+
+                        if (clManager.isConnected == true)
                         {
-                            eventLog1.WriteEntry("[" + DateTime.Today.ToString() + "] In OnTimedEvent: Logged In" + clManager.errorMessage);
+                            if (clManager.AmILoggedIn == true)
+                            {
+                                eventLog1.WriteEntry("[" + DateTime.Now.ToString() + "] In OnTimedEvent: Logged In" + clManager.errorMessage);
+                            }
+                            else
+                            {
+                                eventLog1.WriteEntry("[" + DateTime.Now.ToString() + "] In OnTimedEvent: Not Logged In" + clManager.errorMessage);
+                            }
                         }
                         else
                         {
-                            eventLog1.WriteEntry("[" + DateTime.Today.ToString() + "] In OnTimedEvent: Not Logged In" + clManager.errorMessage);
+                            eventLog1.WriteEntry("[" + DateTime.Now.ToString() + "] In OnTimedEvent: WLAN Controller Client is not connected.." + clManager.errorMessage);
                         }
+                        // Set even when not connected or not logged in, so only an exception leads to
+                        // a retry.
+                        isClientInitalized = true;
+                        eventLog1.WriteEntry("[" + DateTime.Now.ToString() + "] In OnTimedEvent: WLAN Controller Client is initialized.." + clManager.errorMessage);
+
                     }
-                    else
-                    {
-                        eventLog1.WriteEntry("[" + DateTime.Today.ToString() + "] In OnTimedEvent: WLAN Controller Client is not connected.." + clManager.errorMessage);
-                    }
-                    // Set even when not connected or not logged in, so only an exception leads to
-                    // a retry.
-                    isClientInitalized = true;
-                    eventLog1.WriteEntry("[" + DateTime.Today.ToString() + "] In OnTimedEvent: WLAN Controller Client is initialized.." + clManager.errorMessage);
 
                 }
-
             }
             catch (Exception ex)
             {
                 // The manager may be null if its constructor threw, hence the guard.
-                eventLog1.WriteEntry("[" + DateTime.Today.ToString() + "] In OnTimedEvent:Got exception :[" + (clManager != null ? clManager.errorMessage : "") + "] [" + ex.Message + "]");
+                eventLog1.WriteEntry("[" + DateTime.Now.ToString() + "] In OnTimedEvent:Got exception :[" + (clManager != null ? clManager.errorMessage : "") + "] [" + ex.Message + "]");
             }
         }
 
