@@ -80,11 +80,11 @@ namespace CoreWlcClient {
         /// </summary>
         private bool is7 = Boolean.Parse("true");
 
-        private String versioN;
+        private String theVersion;
         public String version
         {
-          get { return this.versioN; }
-          set { this.versioN = value; }
+          get { return this.theVersion; }
+          set { this.theVersion = value; }
         }
         private String buildVersion;
         public String build
@@ -110,17 +110,17 @@ namespace CoreWlcClient {
           get { return this.theWirelessMac; }
           set { this.theWirelessMac = value; }
         }
-        private String sERVER_HOST;
+        private String theServerHost;
         public String serverHost
         {
-          get { return this.sERVER_HOST; }
-          set { this.sERVER_HOST = value; }
+          get { return this.theServerHost; }
+          set { this.theServerHost = value; }
         }
-        private int sERVER_PORT;
+        private int theServerPort;
         public int serverPort
         {
-          get { return this.sERVER_PORT; }
-          set { this.sERVER_PORT = value; }
+          get { return this.theServerPort; }
+          set { this.theServerPort = value; }
         }
         System.Timers.Timer serverCaller = new System.Timers.Timer();
         private bool isShutDown = false;
