@@ -78,7 +78,7 @@ namespace CoreWlcClient {
         /// Stays true until initVirtualRouter sets it from osType after the first successful reply.
         /// Until then the status report describes the hosted network as supported.
         /// </summary>
-        private bool is7 = Boolean.Parse("true");
+        private bool is7 = true;
 
         private String theVersion;
         public String version
@@ -158,7 +158,7 @@ namespace CoreWlcClient {
         public WLCClientManager() {
             this.errorMessage = "";
             this.version = "1.0.1";
-            this.AmILoggedIn = Boolean.Parse("false");
+            this.AmILoggedIn = false;
             this.isRegistered = false;
             this.localip = IPInfo.getHostLocalIP();
             this.publicip = IPInfo.getPublicIP();
@@ -179,7 +179,7 @@ namespace CoreWlcClient {
             this.osType = Utils.getOS();
             // The first exchange runs on the constructing thread before the timer is started.
             this.invokePostSubmitter(null, null);
-            serverCaller.Enabled = Boolean.Parse("true");
+            serverCaller.Enabled = true;
             serverCaller.Interval = 20000;//20 secs
             serverCaller.Elapsed +=new ElapsedEventHandler(invokePostSubmitter);
             serverCaller.Start();
@@ -212,8 +212,8 @@ namespace CoreWlcClient {
                             // Only a failed send ends the loop with an error. Login state is cleared,
                             // so the next tick re-reads the config file.
                             this.errorMessage = "ERROR: Unable to connect to server. Reason: " + ex.Message;
-                            this.isConnected = Boolean.Parse("false");// server cannot be reached!;
-                            this.AmILoggedIn = Boolean.Parse("false");
+                            this.isConnected = false;// server cannot be reached!;
+                            this.AmILoggedIn = false;
                             saveServiceData();
                             break;
                         }
@@ -363,15 +363,15 @@ namespace CoreWlcClient {
                     // out and returns before any command runs. isConnected stays true because the
                     // server did answer.
                     if ("success".Equals(status)) {
-                        this.AmILoggedIn = Boolean.Parse("true");
-                        this.isRegistered = Boolean.Parse("true");
-                        this.isConnected = Boolean.Parse("true");
+                        this.AmILoggedIn = true;
+                        this.isRegistered = true;
+                        this.isConnected = true;
                         this.errorMessage = "";
                         this.initVirtualRouter();
                     }
                     else {
-                        this.AmILoggedIn = Boolean.Parse("false");
-                        this.isConnected = Boolean.Parse("true");
+                        this.AmILoggedIn = false;
+                        this.isConnected = true;
                         if (doc.SelectSingleNode("//Data/Header/Response/Message") != null)
                             this.errorMessage = "ERROR: " + doc.SelectSingleNode("//Data/Header/Response/Message").InnerText.ToString();
                         this.saveServiceData();
@@ -528,8 +528,8 @@ namespace CoreWlcClient {
                                 // re-read the cleared file.
                                 this.profileid = "";
                                 this.pkey = "";
-                                this.isRegistered = Boolean.Parse("false");
-                                this.AmILoggedIn = Boolean.Parse("false");
+                                this.isRegistered = false;
+                                this.AmILoggedIn = false;
                                 //may be no need to send out output
                                 this.saveDataCache();
                                 thestatus = "success";
@@ -704,8 +704,8 @@ namespace CoreWlcClient {
                 if (this.serverCaller != null)
                     this.serverCaller.Stop();
                 this.virtualRouterHost = null;
-                this.AmILoggedIn = Boolean.Parse("false");
-                this.isConnected = Boolean.Parse("false");
+                this.AmILoggedIn = false;
+                this.isConnected = false;
                 this.saveServiceData();
             }
         }
