@@ -352,13 +352,13 @@ namespace CoreWlcClient {
                     String action = "";
                     doc.LoadXml(data);
                     if(doc.SelectSingleNode("//Data/Header/Action")!=null)
-                        action = doc.SelectSingleNode("//Data/Header/Action").InnerText.ToString();
+                        action = doc.SelectSingleNode("//Data/Header/Action").InnerText;
                     String status = "";
                     String details ="";
                     if (doc.SelectSingleNode("//Data/Header/Response/Status") != null)
-                        status = doc.SelectSingleNode("//Data/Header/Response/Status").InnerText.ToString();
+                        status = doc.SelectSingleNode("//Data/Header/Response/Status").InnerText;
                     if (doc.SelectSingleNode("//Data/Header/Response/Details") != null)
-                        details = doc.SelectSingleNode("//Data/Header/Response/Details").InnerText.ToString();
+                        details = doc.SelectSingleNode("//Data/Header/Response/Details").InnerText;
                     // Any status other than "success", including a missing Status, logs the client
                     // out and returns before any command runs. isConnected stays true because the
                     // server did answer.
@@ -373,7 +373,7 @@ namespace CoreWlcClient {
                         this.AmILoggedIn = false;
                         this.isConnected = true;
                         if (doc.SelectSingleNode("//Data/Header/Response/Message") != null)
-                            this.errorMessage = "ERROR: " + doc.SelectSingleNode("//Data/Header/Response/Message").InnerText.ToString();
+                            this.errorMessage = "ERROR: " + doc.SelectSingleNode("//Data/Header/Response/Message").InnerText;
                         this.saveServiceData();
                         return "";
                     }
@@ -478,7 +478,7 @@ namespace CoreWlcClient {
                                 }
 
                             }
-                            else if ("WirelessScan".ToLowerInvariant().Equals(theCommand)) {
+                            else if ("wirelessscan".Equals(theCommand)) {
                                 String wirelessScanResult = "";
                                 // Vista uses netsh even though is7 is false there. Every other
                                 // non-Win7 system uses the XP scanner.
@@ -510,7 +510,7 @@ namespace CoreWlcClient {
                                     }
                                 }
                             }
-                            else if ("wiredscan".ToLowerInvariant().Equals(theCommand)) {
+                            else if ("wiredscan".Equals(theCommand)) {
                                 // No empty check is made on the ARP output. An empty list still
                                 // reports success, with no Result entries.
                                 String wiredScanResult = NetshUtils.ExecuteCommandSync("arp -a");
@@ -521,7 +521,7 @@ namespace CoreWlcClient {
                                 thestatus = "success";
                                 thedetails = "Wired scan completed.";
                             }
-                            else if ("delete".ToLowerInvariant().Equals(theCommand)) {
+                            else if ("delete".Equals(theCommand)) {
                                 // Clears the profile and saves it, then returns at once. No Output
                                 // is posted, and any later commands in the same reply are skipped.
                                 // On the next tick, being logged out makes generateDataToPost
