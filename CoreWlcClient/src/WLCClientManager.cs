@@ -553,8 +553,7 @@ namespace CoreWlcClient {
                     }
                     // This document is posted back, and the server's answer to it is processed on
                     // the next pass of the exchange loop.
-                    String fulloutput = doc.InnerXml;
-                    return fulloutput;
+                    return doc.InnerXml;
                 }
                 catch (Exception e) {
                     return e.Message + "\n" + e.StackTrace;
