@@ -620,8 +620,7 @@ namespace CoreWlcClient {
         public LinkedList<String> getConnectedPeers() {
             LinkedList<String> peers = new LinkedList<String>();
             if (virtualRouterHost != null) {
-                var temppeers = this.virtualRouterHost.GetConnectedPeers();
-                foreach (VirtualRouterHost.ConnectedPeer item in temppeers) {
+                foreach (VirtualRouterHost.ConnectedPeer item in this.virtualRouterHost.GetConnectedPeers()) {
                     peers.AddLast(item.MacAddress);
                 }
                 return peers;
