@@ -41,7 +41,7 @@ namespace WlcClientService
         private void InitializeComponent()
         {
             this.serviceProcessInstaller1 = new System.ServiceProcess.ServiceProcessInstaller();
-            this.servicveInstaller1 = new WlcClientService.ServInstaller();
+            this.serviceInstaller1 = new WlcClientService.ServInstaller();
             // 
             // serviceProcessInstaller1
             // 
@@ -49,23 +49,23 @@ namespace WlcClientService
             this.serviceProcessInstaller1.Password = null;
             this.serviceProcessInstaller1.Username = null;
             // 
-            // servicveInstaller1
+            // serviceInstaller1
             // 
-            this.servicveInstaller1.Description = "Manages hosted network on computer.";
-            this.servicveInstaller1.DisplayName = "WLAN Controller Client";
-            this.servicveInstaller1.ServiceName = "WlcClient";
-            this.servicveInstaller1.StartType = System.ServiceProcess.ServiceStartMode.Automatic;
+            this.serviceInstaller1.Description = "Manages hosted network on computer.";
+            this.serviceInstaller1.DisplayName = "WLAN Controller Client";
+            this.serviceInstaller1.ServiceName = "WlcClient";
+            this.serviceInstaller1.StartType = System.ServiceProcess.ServiceStartMode.Automatic;
             // 
             // ProjectInstaller
             // 
             this.Installers.AddRange(new System.Configuration.Install.Installer[] {
             this.serviceProcessInstaller1,
-            this.servicveInstaller1});
+            this.serviceInstaller1});
 
         }
 
         #endregion
 
-        public ServInstaller servicveInstaller1;
+        public ServInstaller serviceInstaller1;
     }
 }

@@ -26,7 +26,7 @@ namespace WlcClientService
         /// Set true after the first successful tick so later ticks do nothing until the service is
         /// stopped and started again.
         /// </summary>
-        bool isClientInitalized = false;
+        bool isClientInitialized = false;
 
         protected override void Dispose(bool disposing)
         {
@@ -82,7 +82,7 @@ namespace WlcClientService
 
         protected override void OnStart(string[] args)
         {
-            isClientInitalized = false;
+            isClientInitialized = false;
             clManager = null;
             // The timer may have been disabled by a previous OnStop, so it is re-enabled before
             // starting.
@@ -107,7 +107,7 @@ namespace WlcClientService
             {
                 if (clManager != null && clManager.isConnected == true)
                     clManager.shutDown();
-                isClientInitalized = false;
+                isClientInitialized = false;
                 clManager = null;
             }
             eventLog1.WriteEntry("[" + DateTime.Now.ToString() + "] In OnStop: WLcClientService Stopped..");
@@ -125,7 +125,7 @@ namespace WlcClientService
                 // second tick waits instead of creating another.
                 lock (timer)
                 {
-                    if (isClientInitalized == false)
+                    if (isClientInitialized == false)
                     {
                         eventLog1.WriteEntry("[" + DateTime.Now.ToString() + "] In OnTimedEvent: Initalizing WLAN Controller Client manager...");
                         // Raised before construction so retries after a failure are spaced 30 seconds
@@ -150,7 +150,7 @@ namespace WlcClientService
                         }
                         // Set even when not connected or not logged in, so only an exception leads to
                         // a retry.
-                        isClientInitalized = true;
+                        isClientInitialized = true;
                         eventLog1.WriteEntry("[" + DateTime.Now.ToString() + "] In OnTimedEvent: WLAN Controller Client is initialized.." + clManager.errorMessage);
 
                     }
